@@ -62,7 +62,15 @@ namespace ZobrazeniVeze
             d.Filter = "All files|*.*";
             if (d.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                LoadFile(d.FileName);
+                try
+                {
+                    LoadFile(d.FileName);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                    return;
+                }
                 LoadedControls.IsEnabled = true;
             }
         }
