@@ -272,7 +272,7 @@ namespace ZobrazeniVeze
                 {                    
                     Cube CurrentCube = GetCube(front ? i : fixed_value, front ? fixed_value : i, f.Key);
                     
-                    if (PrinterCubesList.Contains(CurrentCube))
+                    if (CurrentCube == null || PrinterCubesList.Contains(CurrentCube))
                         continue;
                     
                     Rectangle r = new Rectangle();
