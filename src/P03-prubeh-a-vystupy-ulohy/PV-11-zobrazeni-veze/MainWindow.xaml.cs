@@ -251,7 +251,7 @@ namespace ZobrazeniVeze
 
             Canvas2D.Height = CurrentTower.Floors.Count * 8;
 
-            List<Cube> PrinterCubesList = new List<Cube>();
+            List<Cube> PrintedCubesList = new List<Cube>();
 
             bool front = FrontCheck.IsChecked.Value | BackCheck.IsChecked.Value;
             int fixed_value = -1;
@@ -272,7 +272,7 @@ namespace ZobrazeniVeze
                 {                    
                     Cube CurrentCube = GetCube(front ? i : fixed_value, front ? fixed_value : i, f.Key);
                     
-                    if (CurrentCube == null || PrinterCubesList.Contains(CurrentCube))
+                    if (CurrentCube == null || PrintedCubesList.Contains(CurrentCube))
                         continue;
                     
                     Rectangle r = new Rectangle();
@@ -288,7 +288,7 @@ namespace ZobrazeniVeze
                     else
                         Canvas.SetLeft(r, front ? ((CurrentCube.X - 1) * 8) : ((CurrentCube.Y - 1) * 8));
 
-                    PrinterCubesList.Add(CurrentCube);
+                    PrintedCubesList.Add(CurrentCube);
                     Canvas2D.Children.Add(r);
                 }
             }
