@@ -191,7 +191,7 @@ namespace ZobrazeniVeze
             r.Text = "Recaputilation of used blocks\n\n";
             RecapText.Inlines.Add(r);
 
-            SortedDictionary<string, int> T1CubesDic = new SortedDictionary<string, int>();
+            SortedDictionary<string, int> CubeSizesDic = new SortedDictionary<string, int>();
 
             foreach (Floor f in CurrentTower.Floors.Values)
             {
@@ -203,14 +203,14 @@ namespace ZobrazeniVeze
                     else
                         k = c.Width + "x" + c.Height;
 
-                    if (T1CubesDic.ContainsKey(k) == false)
-                        T1CubesDic.Add(k, 1);
+                    if (CubeSizesDic.ContainsKey(k) == false)
+                        CubeSizesDic.Add(k, 1);
                     else
-                        T1CubesDic[k]++;
+                        CubeSizesDic[k]++;
                 }
             }
 
-            foreach (KeyValuePair<string, int> kvp in T1CubesDic)
+            foreach (KeyValuePair<string, int> kvp in CubeSizesDic)
                 RecapText.Inlines.Add(kvp.Value + " cubes of size " + kvp.Key + "\n");
 
             Grid2D.Visibility = Visibility.Hidden;
